@@ -69,7 +69,7 @@ public class MenuManager : MonoBehaviour
     private void OnLogin(SocialManager.SocialResult result)
     {
         Debug.Log("Login result = " + result);
-        if (result == SocialManager.SocialResult.Ok)
+        if (result == SocialManager.SocialResult.Success)
         {
             SocialManager.Instance.GetFacebookFriendsHighscores(OnHighscoresRetrieved, false);
         }
