@@ -12,8 +12,7 @@ namespace Facebook
 {
     public enum HttpMethod
     {
-        GET,
-        POST
+        GET
     }
 
     public delegate void InitDelegate();
@@ -72,9 +71,9 @@ namespace Facebook
         public static void API(string query, HttpMethod method, FacebookDelegate callback, Dictionary<string, string> formData = null)
         {
             var path = query.Split('?')[0];
-            if (_user == null || method != HttpMethod.GET)
+            if (_user == null)
             {
-                callback(new FBResult(null, "Not allowed: " + method + " " + query));
+                callback(new FBResult(null, "Not logged in: " + query));
             }
             else if (path == "/me")
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Parse;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -16,7 +17,7 @@ namespace Tests
         public void LogInLinksParseUserAndFetchesInstalledFriendsBestFirst()
         {
             LogIn();
-            Assert.Equal(1, Scores("1001") + 1);
+            Assert.Single(ParseUser.Query.WhereEqualTo("fbId", "1001").FindAsync().Result);
             List<Leaderboard> scores = null;
             SocialManager.Instance.GetFacebookFriendsHighscores((success, list) => scores = list);
             Assert.True(Until(() => scores != null));
@@ -91,6 +92,8 @@ namespace Tests
             spawner.Reset();
             Run("wait 0");
             Assert.Single(Trees());
+            Run("wait 0");
+            Assert.Empty(Object.FindObjectsOfType<PlayerMarker>());
         }
 
         [Fact]
