@@ -57,7 +57,7 @@ namespace Parse
         private static readonly Dictionary<string, Type> _subclasses = new Dictionary<string, Type> { ["_User"] = typeof(ParseUser) };
         internal readonly Dictionary<string, object> _data = new Dictionary<string, object>();
 
-        public ParseObject(string className)
+        internal ParseObject(string className)
         {
             ClassName = className;
         }

@@ -460,11 +460,8 @@ namespace UnityEngine
 
         public WWW(string url)
         {
-            this.url = url;
             _download = Task.Run(() => Read(url));
         }
-
-        public string url { get; }
 
         public bool isDone => _download.IsCompleted;
 
