@@ -346,13 +346,15 @@ namespace UnityEngine
         public Bounds bounds => new Bounds { min = transform.position - (Vector3)(size * 0.5f), max = transform.position + (Vector3)(size * 0.5f) };
     }
 
+    /// <summary>
+    /// Of mass 1: a force changes the velocity over one physics step.
+    /// </summary>
     public sealed class Rigidbody2D : Component
     {
         public Vector2 velocity;
         public bool isKinematic;
-        public float mass = 1f;
 
-        public void AddForce(Vector2 force) => velocity += force * (1f / mass * Engine.FixedDeltaTime);
+        public void AddForce(Vector2 force) => velocity += force * Engine.FixedDeltaTime;
     }
 
     public class Collider2D : Component
