@@ -53,8 +53,11 @@ namespace Tests
         {
             LogIn();
             var social = SocialManager.Instance;
+            bool downloaded = false;
+            social.OnHighscoresRetrieved += (success, list, lastUpdate) => downloaded = success;
             social.SaveScore(new Score { Type = Score.ScoreType.Single, Total = 4 });
-            Assert.True(Until(() => social.GetBeatenFriend(3) == null));
+            Assert.True(Until(() => downloaded));
+            Assert.Null(social.GetBeatenFriend(3));
             social.SaveScore(new Score { Type = Score.ScoreType.Single, Total = 3 });
             Assert.Equal(1, Scores("1001"));
             social.SaveScore(new Score { Type = Score.ScoreType.Single, Total = 6 });
