@@ -42,7 +42,9 @@ public class PlayerMarker : MonoBehaviour {
 		{
 			// At 100 pixels per meter with the anchor at the texture centre, a 50x50 avatar is 0.5
 			// units wide and centred on AvatarPosition.
-			GameObject spriteObject = tk2dSprite.CreateFromTexture(www.texture, tk2dSpriteCollectionSize.PixelsPerMeter(100), new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(www.texture.width / 2, www.texture.height / 2));
+			// Each read of www.texture makes a new texture, so it is read once.
+			Texture2D texture = www.texture;
+			GameObject spriteObject = tk2dSprite.CreateFromTexture(texture, tk2dSpriteCollectionSize.PixelsPerMeter(100), new Rect(0, 0, texture.width, texture.height), new Vector2(texture.width / 2, texture.height / 2));
 			
 			spriteObject.name = "Avatar";
 			spriteObject.transform.parent = transform;

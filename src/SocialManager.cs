@@ -183,7 +183,14 @@ public class SocialManager : MonoBehaviour {
             "Cute Bird",
 		    delegate(FBResult result)
             {
-			    Debug.Log("Request shared correctly!");
+			    if(result.Error == null)
+			    {
+				    Debug.Log("Request shared correctly!");
+			    }
+			    else
+			    {
+				    Debug.Log("Error sharing request, error = " + result.Error);
+			    }
 		    }
 		);
 	}
@@ -377,9 +384,12 @@ public class SocialManager : MonoBehaviour {
 		foreach(var e in exception.InnerExceptions)
 		{
 			Debug.Log(e);
-			ParseException err = (ParseException)e;
-			Debug.Log("Error message " + err.Message);
-			Debug.Log("Error code: " + err.Code);
+			ParseException err = e as ParseException;
+			if(err != null)
+			{
+				Debug.Log("Error message " + err.Message);
+				Debug.Log("Error code: " + err.Code);
+			}
 		}
 	}
 	
@@ -395,8 +405,8 @@ public class SocialManager : MonoBehaviour {
 		if(_friendScores != null 
 		   && (_userBestScore == null || _userBestScore.Total <= score))	
 		{
-			// Find the first friend with a score lower than user score not equal to user score
-			var scores = _friendScores.Cast<Leaderboard>().Where( l => l.Total < score && l != _userBestScore).OrderByDescending( l =>l.Total);
+			// Find the first friend with a score lower than user score, skipping all the user's own scores
+			var scores = _friendScores.Cast<Leaderboard>().Where( l => l.Total < score && l.User.Get<string>("fbId") != GetFacebookId()).OrderByDescending( l =>l.Total);
 			
 			if(scores.Count() > 0)
 			{
@@ -673,24 +683,25 @@ public class SocialManager : MonoBehaviour {
 				{
 					Debug.Log("Friends highscore retrieved correctly");
 					
-					// Reset first so a best score from the previous download is never kept.
-					_userBestScore = null;
-					
-					// Return results
-					_friendScores = new List<Leaderboard>();
-					foreach(Leaderboard l in t.Result)
-					{
-						_friendScores.Add(l);
-					}
-					
-					_userBestScore = SearchUserBestScore();
-					
-					// Unlock retrieving thread
-					_retrievingHighscores = false;
-					
 					// Return data
 					Loom.QueueOnMainThread(() =>
 	            	{
+						// The cache is replaced here, on the main thread that reads it.
+						// Reset first so a best score from the previous download is never kept.
+						_userBestScore = null;
+						
+						// Return results
+						_friendScores = new List<Leaderboard>();
+						foreach(Leaderboard l in t.Result)
+						{
+							_friendScores.Add(l);
+						}
+						
+						_userBestScore = SearchUserBestScore();
+						
+						// Unlock retrieving thread
+						_retrievingHighscores = false;
+						
 						// Time.time is read inside the queued block rather than on the task
 						// thread.
 						_friendScoresLastUpdate = (long)Time.time;
@@ -699,7 +710,7 @@ public class SocialManager : MonoBehaviour {
 							onCompletion(true, _friendScores);
 						
 						if(OnHighscoresRetrieved != null)
-							OnHighscoresRetrieved(true, _friendScores, 0);
+							OnHighscoresRetrieved(true, _friendScores, _friendScoresLastUpdate);
 					});
 				}
 			});

@@ -44,6 +44,10 @@ namespace Tests
             Host.Scenes.Start();
             Run("wait 0.1");
             LogIn();
+            new Leaderboard { Type = 0, Total = 8, User = ParseUser.CurrentUser }.SaveAsync();
+            bool downloaded = false;
+            SocialManager.Instance.GetFacebookFriendsHighscores((success, list) => downloaded = success, forceRedownload: true);
+            Assert.True(Until(() => downloaded));
             Assert.Null(SocialManager.Instance.GetBeatenFriend(8));
             Assert.Equal("Marco", SocialManager.Instance.GetBeatenFriend(10).FirstName);
         }
