@@ -97,18 +97,18 @@ public class Bird : MonoBehaviour
         }
         else
         {
-            var num = 5f;
+            var maxSpeed = 5f;
             float t = 0f;
             if (rigidbody2D.velocity.y > 0f)
             {
                 // Speed is clamped to 5, so t runs from 0.5 down to 0 as rising speed grows, and
                 // from 0.5 up to 1 as falling speed grows. For example, falling at 2.5 gives t =
                 // 0.75, a tilt of -7.5 degrees.
-                t = 0.5f - Mathf.Min(Mathf.Abs(rigidbody2D.velocity.y), num)/(num*2f);
+                t = 0.5f - Mathf.Min(Mathf.Abs(rigidbody2D.velocity.y), maxSpeed)/(maxSpeed*2f);
             }
             else
             {
-                t = Mathf.Min(Mathf.Abs(rigidbody2D.velocity.y), num)/(num*2f) + 0.5f;
+                t = Mathf.Min(Mathf.Abs(rigidbody2D.velocity.y), maxSpeed)/(maxSpeed*2f) + 0.5f;
             }
             transform.eulerAngles = Vector3.Lerp(_fromRotation, _toRotation, t);
         }

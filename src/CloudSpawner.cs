@@ -61,8 +61,8 @@ public class CloudSpawner : MonoBehaviour
 
     private void SpawnCloud()
     {
-        var gameObject = Instantiate(CloudPrefabs[UnityEngine.Random.Range(0, CloudPrefabs.Length)]) as GameObject;
-        gameObject.transform.position = new Vector2(transform.position.x,
-                                                    UnityEngine.Random.Range(MinSpawnY, MaxSpawnY));
+        var cloud = Instantiate(CloudPrefabs[UnityEngine.Random.Range(0, CloudPrefabs.Length)]) as GameObject;
+        cloud.transform.position = new Vector2(transform.position.x,
+                                               UnityEngine.Random.Range(MinSpawnY, MaxSpawnY));
     }
 }

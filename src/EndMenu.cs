@@ -133,14 +133,14 @@ public class EndMenu : MonoBehaviour
         for (int i = 0; i < list.Count; i++)
         {
             var rowScore = HighscoresPanel.AddPrefab(RowHighscorePrefab).GetComponent<RowScore>();
-            var friendForFacebookId = SocialManager.Instance.GetFriendForFacebookId(list[i].User.Get<string>("fbId"));
+            var friend = SocialManager.Instance.GetFriendForFacebookId(list[i].User.Get<string>("fbId"));
             // Rank is taken from list order, so the list must already be sorted best first.
             rowScore.PositionLabel.Text = (i + 1).ToString();
             // Unlike GameManager, there is no null check here, so every fbId must match a known
             // friend.
-            rowScore.NameLabel.Text = friendForFacebookId.FirstName;
+            rowScore.NameLabel.Text = friend.FirstName;
             rowScore.ScoreLabel.Text = list[i].Total.ToString();
-            rowScore.RemoteAvatar.URL = friendForFacebookId.PictureUrl;
+            rowScore.RemoteAvatar.URL = friend.PictureUrl;
             rowScore.transform.eulerAngles = Vector3.zero;
         }
         HighscoresPanel.PerformLayout();

@@ -244,21 +244,21 @@ public class GameManager : MonoBehaviour
     {
         _state = GameManager.States.Ended;
         // Each 10 stars is worth 1 point: 7 trunks and 23 stars give 7 + 2 = 9.
-        int num = _trunksScore + _starsScore/10;
-        if (num > 0)
+        int total = _trunksScore + _starsScore/10;
+        if (total > 0)
         {
-            var aIMBeatenFriend = SocialManager.Instance.GetBeatenFriend(num);
+            var beatenFriend = SocialManager.Instance.GetBeatenFriend(total);
             var score = new Score
             {
                 Type = Score.ScoreType.Single,
                 Trunks = _trunksScore,
                 Stars = _starsScore/10,
-                Total = num,
+                Total = total,
                 Time = (int) _timePlayed
             };
-            if (aIMBeatenFriend != null)
+            if (beatenFriend != null)
             {
-                BeatPopup.Show(aIMBeatenFriend, score);
+                BeatPopup.Show(beatenFriend, score);
             }
             // Called whenever the total is above 0, but SaveOnlineScore saves nothing unless at
             // least one trunk was passed, so a stars-only run is not saved.
@@ -325,18 +325,16 @@ public class GameManager : MonoBehaviour
         if (FriendsScorePanel.transform.childCount != scores.Count || FriendsScorePanel.transform.childCount == 0 || lastUpdate > _scoresLastUpdate)
         {
             FriendsScorePanel.RemoveChildren();
-            foreach (var current in scores)
+            foreach (var score in scores)
             {
-                var friendForFacebookId = SocialManager.Instance.GetFriendForFacebookId(current.User.Get<string>("fbId"));
+                var friend = SocialManager.Instance.GetFriendForFacebookId(score.User.Get<string>("fbId"));
                 // Scores for users who do not match a friend are skipped, so the strip can have
                 // fewer entries than scores, and then the count check rebuilds it again next time.
-                if (friendForFacebookId != null)
+                if (friend != null)
                 {
                     var scrollPanelAvatar = FriendsScorePanel.AddPrefab(FriendsScorePrefab);
-                    var componentInChildren = scrollPanelAvatar.GetComponentInChildren<dfWebSprite>();
-                    componentInChildren.URL = friendForFacebookId.PictureUrl;
-                    var componentInChildren2 = scrollPanelAvatar.GetComponentInChildren<dfLabel>();
-                    componentInChildren2.Text = current.Total.ToString();
+                    scrollPanelAvatar.GetComponentInChildren<dfWebSprite>().URL = friend.PictureUrl;
+                    scrollPanelAvatar.GetComponentInChildren<dfLabel>().Text = score.Total.ToString();
                 }
             }
             FriendsScorePanel.PerformLayout();

@@ -132,27 +132,27 @@ public class MenuManager : MonoBehaviour
     private void ShowUserScore(IList<Leaderboard> scores)
     {
         Leaderboard leaderboard = null;
-        foreach (var current in scores)
+        foreach (var score in scores)
         {
-            if (current.User.Get<string>("fbId").Equals(SocialManager.Instance.GetFacebookId()))
+            if (score.User.Get<string>("fbId").Equals(SocialManager.Instance.GetFacebookId()))
             {
-                leaderboard = current;
+                leaderboard = score;
                 break;
             }
         }
-        var componentInChildren = UserScorePanel.GetComponentInChildren<dfLabel>();
-        var componentInChildren2 = UserScorePanel.GetComponentInChildren<dfWebSprite>();
+        var scoreLabel = UserScorePanel.GetComponentInChildren<dfLabel>();
+        var avatar = UserScorePanel.GetComponentInChildren<dfWebSprite>();
         // The player's own id has to resolve through the friend lookup to get a picture.
-        componentInChildren2.URL =
+        avatar.URL =
             SocialManager.Instance.GetFriendForFacebookId(SocialManager.Instance.GetFacebookId()).PictureUrl;
         UserScorePanel.IsVisible = true;
         if (leaderboard != null)
         {
-            componentInChildren.Text = leaderboard.Total.ToString();
-            componentInChildren.IsVisible = true;
+            scoreLabel.Text = leaderboard.Total.ToString();
+            scoreLabel.IsVisible = true;
             return;
         }
-        componentInChildren.IsVisible = false;
+        scoreLabel.IsVisible = false;
     }
 
     public void OptionsButtonClicked()
@@ -176,10 +176,10 @@ public class MenuManager : MonoBehaviour
     public void MusicButtonClicked()
     {
         // A checked box means muted, so 0 is stored.
-        int num = (MusicButton.IsChecked ? 0 : 1);
-        PlayerPrefs.SetInt("MusicEnabled", num);
+        int value = (MusicButton.IsChecked ? 0 : 1);
+        PlayerPrefs.SetInt("MusicEnabled", value);
         PlayerPrefs.Save();
-        if (num == 0)
+        if (value == 0)
         {
             MusicManager.StopMenuMusic();
             return;
