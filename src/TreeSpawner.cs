@@ -89,12 +89,12 @@ public class TreeSpawner : MonoBehaviour
             }
         }
 
-        var gameObject = Instantiate(TreePrefab) as GameObject;
-        gameObject.transform.position = new Vector2(transform.position.x,
-                                                    UnityEngine.Random.Range(MinSpawnY, MaxSpawnY));
-        _trees.Add(gameObject);
+        var newTree = Instantiate(TreePrefab) as GameObject;
+        newTree.transform.position = new Vector2(transform.position.x,
+                                                 UnityEngine.Random.Range(MinSpawnY, MaxSpawnY));
+        _trees.Add(newTree);
         // The marker removes itself in its Start when no friend is reached here.
-        gameObject.GetComponentInChildren<PlayerMarker>().URL = FriendPictureForTotal(treeTotal);
+        newTree.GetComponentInChildren<PlayerMarker>().URL = FriendPictureForTotal(treeTotal);
     }
 
     private static bool HasTrunkHole(GameObject tree)
