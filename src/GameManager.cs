@@ -68,7 +68,7 @@ public class GameManager : MonoBehaviour
 
     private int _trunksScore;
 
-    private GameManager.States _state;
+    private States _state;
 
     private void OnEnable()
     {
@@ -84,7 +84,7 @@ public class GameManager : MonoBehaviour
     {
         _starsScore = 0;
         _trunksScore = 0;
-        _state = GameManager.States.Pregame;
+        _state = States.Pregame;
         cloudSpawner.SetEnabled(true);
         _birdStartPosition = bird.transform.position;
         // The score labels' starting positions are saved so RestartGame can undo the end-of-game
@@ -102,7 +102,7 @@ public class GameManager : MonoBehaviour
     /// </summary>
     private void OnApplicationPause(bool pauseStatus)
     {
-        if (pauseStatus && _state == GameManager.States.Playing)
+        if (pauseStatus && _state == States.Playing)
         {
             PauseGame();
         }
@@ -111,12 +111,12 @@ public class GameManager : MonoBehaviour
     private void Update()
     {
         UpdateInput();
-        if (_state == GameManager.States.Playing)
+        if (_state == States.Playing)
         {
             _timePlayed += Time.deltaTime;
         }
         // Bird only flags death; the state check makes EndGame run once per run.
-        if (bird.isDead() && _state == GameManager.States.Playing)
+        if (bird.isDead() && _state == States.Playing)
         {
             EndGame();
         }
@@ -126,15 +126,15 @@ public class GameManager : MonoBehaviour
     {
         if (Input.GetKeyDown(KeyCode.Escape))
         {
-            if (_state == GameManager.States.Playing)
+            if (_state == States.Playing)
             {
                 PauseGame();
             }
-            else if (_state == GameManager.States.Pregame)
+            else if (_state == States.Pregame)
             {
                 ShowMainMenu();
             }
-            else if (_state == GameManager.States.Ended)
+            else if (_state == States.Ended)
             {
                 RestartGame();
             }
@@ -158,7 +158,7 @@ public class GameManager : MonoBehaviour
                 return;
             }
         }
-        if (_state == GameManager.States.Pregame)
+        if (_state == States.Pregame)
         {
             Vector3 viewportPos = Camera.main.ScreenToViewportPoint(screenPos);
             if (SafeRectInput.Contains(viewportPos))
@@ -173,7 +173,7 @@ public class GameManager : MonoBehaviour
 
     public void StartGame()
     {
-        _state = GameManager.States.Playing;
+        _state = States.Playing;
         _trunksScore = 0;
         _starsScore = 0;
         _timePlayed = 0f;
@@ -190,9 +190,9 @@ public class GameManager : MonoBehaviour
 
     public void PauseGame()
     {
-        if (_state == GameManager.States.Playing)
+        if (_state == States.Playing)
         {
-            _state = GameManager.States.Paused;
+            _state = States.Paused;
             bird.SetEnabled(false);
             SetParallaxRunning(false);
             treeSpawner.SetEnabled(false);
@@ -206,9 +206,9 @@ public class GameManager : MonoBehaviour
 
     public void ResumeGame()
     {
-        if (_state == GameManager.States.Paused)
+        if (_state == States.Paused)
         {
-            _state = GameManager.States.Playing;
+            _state = States.Playing;
             bird.SetEnabled(true);
             SetParallaxRunning(true);
             treeSpawner.SetEnabled(true);
@@ -234,15 +234,15 @@ public class GameManager : MonoBehaviour
         bird.Reset();
         tapTapObject.SetActive(true);
         EndMenu.Hide();
-        PauseMenu.IsVisible = (PauseMenu.IsEnabled = false);
+        PauseMenu.IsVisible = PauseMenu.IsEnabled = false;
         treeSpawner.Reset();
         SetParallaxRunning(true);
-        _state = GameManager.States.Pregame;
+        _state = States.Pregame;
     }
 
     public void EndGame()
     {
-        _state = GameManager.States.Ended;
+        _state = States.Ended;
         // Each 10 stars is worth 1 point: 7 trunks and 23 stars give 7 + 2 = 9.
         int total = _trunksScore + _starsScore/10;
         if (total > 0)
@@ -345,17 +345,17 @@ public class GameManager : MonoBehaviour
 
     private void ChangePauseButtonStateIfNeeded()
     {
-        if (_state == GameManager.States.Playing)
+        if (_state == States.Playing)
         {
-            pauseButton.IsVisible = (pauseButton.IsEnabled = true);
+            pauseButton.IsVisible = pauseButton.IsEnabled = true;
             return;
         }
-        if (_state == GameManager.States.Paused)
+        if (_state == States.Paused)
         {
-            pauseButton.IsVisible = (pauseButton.IsEnabled = false);
+            pauseButton.IsVisible = pauseButton.IsEnabled = false;
             return;
         }
-        pauseButton.IsVisible = (pauseButton.IsEnabled = false);
+        pauseButton.IsVisible = pauseButton.IsEnabled = false;
     }
 
     public void ShowMainMenu()
@@ -366,10 +366,8 @@ public class GameManager : MonoBehaviour
 
     private void SetParallaxRunning(bool running)
     {
-        Parallax[] array = groundLayers;
-        for (int i = 0; i < array.Length; i++)
+        foreach (var parallax in groundLayers)
         {
-            Parallax parallax = array[i];
             parallax.SetRunning(running);
         }
     }

@@ -6,7 +6,6 @@ using System.Linq;
 using Parse;
 using Facebook;
 using SimpleJSON;
-using Monitor = System.Threading.Monitor;
 
 /// <summary>
 /// A single object kept across scenes that handles Facebook and Parse login, sharing, invites and a
@@ -406,7 +405,7 @@ public class SocialManager : MonoBehaviour {
 		   && (_userBestScore == null || _userBestScore.Total <= score))	
 		{
 			// Find the first friend with a score lower than user score, skipping all the user's own scores
-			var scores = _friendScores.Cast<Leaderboard>().Where( l => l.Total < score && l.User.Get<string>("fbId") != GetFacebookId()).OrderByDescending( l =>l.Total);
+			var scores = _friendScores.Where( l => l.Total < score && l.User.Get<string>("fbId") != GetFacebookId()).OrderByDescending( l =>l.Total);
 			
 			if(scores.Count() > 0)
 			{
