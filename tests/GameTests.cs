@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// G1-G14: the game scene, as a user taps and clicks it.
+    /// The game scene, as a user taps and clicks it.
     /// </summary>
     public class GameTests : World
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// M1-M5: the main menu, as a user clicks it.
+    /// The main menu, as a user clicks it.
     /// </summary>
     public class MenuTests : World
     {
