@@ -62,7 +62,7 @@ public class EndMenu : MonoBehaviour
         StarsNumber.Text = starsNumber.ToString();
         if (starsScore > 0)
         {
-            StarsScore.Text = (starsScore > 0 ? "+" + starsScore.ToString() : "0");
+            StarsScore.Text = "+" + starsScore.ToString();
             StarsScore.IsVisible = true;
             StarsHint.IsVisible = false;
         }

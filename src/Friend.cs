@@ -15,7 +15,7 @@ public class Friend
         FirstName = firstName;
         // Compared case-insensitively; only null or "male" give Male, and any other value,
         // including empty, gives Female.
-        Gender = ((gender == null || gender.ToLower().Equals("male")) ? FriendGender.Male : FriendGender.Female);
+        Gender = (gender == null || gender.ToLower().Equals("male")) ? FriendGender.Male : FriendGender.Female;
         PictureUrl = pictureUrl;
         HasInstalledApp = hasInstalledApp;
     }

@@ -176,7 +176,7 @@ public class MenuManager : MonoBehaviour
     public void MusicButtonClicked()
     {
         // A checked box means muted, so 0 is stored.
-        int value = (MusicButton.IsChecked ? 0 : 1);
+        int value = MusicButton.IsChecked ? 0 : 1;
         PlayerPrefs.SetInt("MusicEnabled", value);
         PlayerPrefs.Save();
         if (value == 0)
@@ -189,7 +189,7 @@ public class MenuManager : MonoBehaviour
 
     public void SoundButtonClicked()
     {
-        int value = (SoundButton.IsChecked ? 0 : 1);
+        int value = SoundButton.IsChecked ? 0 : 1;
         PlayerPrefs.SetInt("SoundEnabled", value);
         PlayerPrefs.Save();
     }
